@@ -73,11 +73,7 @@ internal sealed class ConnectionPointRelay : ComEventSinkBase, IDisposable
         }
     }
 
-    /// <summary>
-    /// Despite its name, this method advises a new entry holding a RelayEventHandler and adds it to
-    /// the list.
-    /// </summary>
-    public override void Unsubscribe(RelayEventHandler handler)
+    public override void Subscribe(RelayEventHandler handler)
     {
         lock (this)
         {
@@ -94,11 +90,7 @@ internal sealed class ConnectionPointRelay : ComEventSinkBase, IDisposable
         }
     }
 
-    /// <summary>
-    /// Despite its name, this method finds the first entry whose RelayEventDelegate equals the
-    /// handler, unadvises it and removes it.
-    /// </summary>
-    public override void Subscribe(RelayEventHandler handler)
+    public override void Unsubscribe(RelayEventHandler handler)
     {
         lock (this)
         {

@@ -176,7 +176,7 @@ internal class RulesDataSyncer
 		int iCounter = 1;
 		while (true)
 		{
-			templateName = string.Format("{0}_copy{1}", iCounter);
+			templateName = string.Format("{0}_copy{1}", "PaymentTemplate", iCounter);
 			if (templateName.Length > 50)
 				break;
 
