@@ -59,7 +59,7 @@ public class RulesDBTests : IDisposable
 	}
 
 	[Fact]
-	public void FindGivesTheTemplateOfThatIDOrAnEmptyDefinedOne()
+	public void FindGivesTheTemplateOfThatIDOrAnEmptyUndefinedOne()
 	{
 		IRulesDB rulesDB = Open(Item(4, 1, Template("Defined", "T", "S", "F", "Mine")), Item(5, 1, Template("Undefined", "", "", "", "")));
 		IPaymentTemplate found = rulesDB.Find(4);
@@ -68,7 +68,7 @@ public class RulesDBTests : IDisposable
 		Assert.False(rulesDB.Find(5).IsRulesDefined());
 		IPaymentTemplate missing = rulesDB.Find(9);
 		Assert.Equal(new[] { "", "", "" }, new[] { missing.PaymentTemplateID, missing.FrequencyID, missing.SubmitMethodID });
-		Assert.True(missing.IsRulesDefined());
+		Assert.False(missing.IsRulesDefined());
 	}
 
 	// Each row's template comes before a valid one, so a rejection must stop the scan.

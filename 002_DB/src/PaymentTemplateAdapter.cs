@@ -11,7 +11,7 @@ internal class PaymentTemplateAdapter : IPaymentTemplate
 	private string paymentTemplateID		= "";
 	private string frequencyID				= "";
 	private string submitMethodID			= "";
-	private bool rulesDefined				= true;
+	private bool rulesDefined				= false;
 
 	//
 	// Constructor(s)

@@ -34,6 +34,7 @@ internal class RulesDataSyncer
 					recordNumbers.Add(theTemplate.GetPayrollItemRecordNumber());
 				}
 				Marshal.ReleaseComObject(theTemplate);
+				theTemplate = null;
 			}
 
 			// Synchronize the corresponding Payment Templates
@@ -45,6 +46,7 @@ internal class RulesDataSyncer
 				{
 					SyncTemplate(theTable, theTemplate);
 					Marshal.ReleaseComObject(theTemplate);
+					theTemplate = null;
 				}
 			}
 		}
@@ -115,6 +117,7 @@ internal class RulesDataSyncer
 				{
 					SaveItem(theItem);
 					Marshal.ReleaseComObject(theItem);
+					theItem = null;
 				}
 			}
 		}

@@ -36,6 +36,7 @@ namespace Intuit.Payroll.Integration.Rules.QB.DB.Impl
 				catch (Exception)
 				{
 					ReleaseConnection();
+					throw;
 				}
 			}
 		}
@@ -49,6 +50,10 @@ namespace Intuit.Payroll.Integration.Rules.QB.DB.Impl
 			ReleaseCOMObject(m_workspace);
 			ReleaseCOMObject(m_database);
 			ReleaseCOMObject(m_context);
+			m_repository = null;
+			m_workspace = null;
+			m_database = null;
+			m_context = null;
 		}
 
 		private int ReleaseCOMObject(Object obj)
@@ -102,6 +107,7 @@ namespace Intuit.Payroll.Integration.Rules.QB.DB.Impl
 						taxLawIDList.Add(((IPayrollItem)taxLawRecord).GetTaxLawID());
 					}
 					ReleaseCOMObject(taxLawRecord);
+					taxLawRecord = null;
 					iCounter++;
 				}
 			}
@@ -167,6 +173,7 @@ namespace Intuit.Payroll.Integration.Rules.QB.DB.Impl
 						valid = RulesValidator.GetInstance().IsValid(template);
 
 					ReleaseCOMObject(template);
+					template = null;
 
 					if (valid == false)
 						break;
