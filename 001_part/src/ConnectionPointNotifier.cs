@@ -14,11 +14,9 @@ internal sealed class ConnectionPointNotifier : ComEventSourceBase, IDisposable
 
     private void Initialize()
     {
-        UCOMIConnectionPoint point = null;
         // The byte array fixes which outgoing interface is looked up on the container.
         Guid interfaceId = new Guid(new byte[] { 17, 222, 10, 137, 240, 117, 211, 17, 162, 173, 0, 80, 4, 32, 224, 36 });
-        connectionPointContainer.FindConnectionPoint(ref interfaceId, out point);
-        connectionPoint = point;
+        connectionPointContainer.FindConnectionPoint(ref interfaceId, out connectionPoint);
         entries = new ArrayList();
     }
 
@@ -31,11 +29,9 @@ internal sealed class ConnectionPointNotifier : ComEventSourceBase, IDisposable
                 Initialize();
             }
             NotifierEntry entry = new NotifierEntry();
-            int cookie = 0;
             // Advise runs before the entry is listed, so each listed entry holds a cookie from
             // this connection point.
-            connectionPoint.Advise(entry, out cookie);
-            entry.Cookie = cookie;
+            connectionPoint.Advise(entry, out entry.Cookie);
             entry.NotifierDelegate = handler;
             entries.Add(entry);
         }
@@ -79,9 +75,7 @@ internal sealed class ConnectionPointNotifier : ComEventSourceBase, IDisposable
                 Initialize();
             }
             NotifierEntry entry = new NotifierEntry();
-            int cookie = 0;
-            connectionPoint.Advise(entry, out cookie);
-            entry.Cookie = cookie;
+            connectionPoint.Advise(entry, out entry.Cookie);
             entry.NotifierEventDelegate = handler;
             entries.Add(entry);
         }

@@ -14,11 +14,9 @@ internal sealed class ConnectionPointRelay : ComEventSinkBase, IDisposable
 
     private void Initialize()
     {
-        UCOMIConnectionPoint point = null;
         // The byte array fixes which outgoing interface is looked up on the container.
         Guid interfaceId = new Guid(new byte[] { 49, 188, 133, 167, 95, 71, 210, 17, 158, 8, 0, 8, 199, 160, 142, 186 });
-        connectionPointContainer.FindConnectionPoint(ref interfaceId, out point);
-        connectionPoint = point;
+        connectionPointContainer.FindConnectionPoint(ref interfaceId, out connectionPoint);
         entries = new ArrayList();
     }
 
@@ -33,11 +31,9 @@ internal sealed class ConnectionPointRelay : ComEventSinkBase, IDisposable
                 Initialize();
             }
             RelayEntry entry = new RelayEntry();
-            int cookie = 0;
             // Advise runs before the entry is stored, so every listed entry carries a cookie
             // issued by this connection point.
-            connectionPoint.Advise(entry, out cookie);
-            entry.Cookie = cookie;
+            connectionPoint.Advise(entry, out entry.Cookie);
             entry.RelayDelegate = handler;
             entries.Add(entry);
         }
@@ -82,9 +78,7 @@ internal sealed class ConnectionPointRelay : ComEventSinkBase, IDisposable
                 Initialize();
             }
             RelayEntry entry = new RelayEntry();
-            int cookie = 0;
-            connectionPoint.Advise(entry, out cookie);
-            entry.Cookie = cookie;
+            connectionPoint.Advise(entry, out entry.Cookie);
             entry.RelayEventDelegate = handler;
             entries.Add(entry);
         }
@@ -125,9 +119,7 @@ internal sealed class ConnectionPointRelay : ComEventSinkBase, IDisposable
                 Initialize();
             }
             RelayEntry entry = new RelayEntry();
-            int cookie = 0;
-            connectionPoint.Advise(entry, out cookie);
-            entry.Cookie = cookie;
+            connectionPoint.Advise(entry, out entry.Cookie);
             entry.NotifyDelegate = handler;
             entries.Add(entry);
         }
@@ -167,9 +159,7 @@ internal sealed class ConnectionPointRelay : ComEventSinkBase, IDisposable
                 Initialize();
             }
             RelayEntry entry = new RelayEntry();
-            int cookie = 0;
-            connectionPoint.Advise(entry, out cookie);
-            entry.Cookie = cookie;
+            connectionPoint.Advise(entry, out entry.Cookie);
             entry.NotifyEventDelegate = handler;
             entries.Add(entry);
         }

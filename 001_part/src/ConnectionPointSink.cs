@@ -14,12 +14,10 @@ internal sealed class ConnectionPointSink : ConnectionSinkBase, IDisposable
 
     private void Initialize()
     {
-        UCOMIConnectionPoint point = null;
         Guid interfaceId = new Guid(new byte[] { 128, 226, 2, 124, 143, 103, 210, 17, 158, 11, 0, 16, 75, 209, 144, 213 });
         // The byte array fixes which outgoing interface is looked up. Each sink class in this
         // folder asks for a different one.
-        connectionPointContainer.FindConnectionPoint(ref interfaceId, out point);
-        connectionPoint = point;
+        connectionPointContainer.FindConnectionPoint(ref interfaceId, out connectionPoint);
         entries = new ArrayList();
     }
 
@@ -34,11 +32,9 @@ internal sealed class ConnectionPointSink : ConnectionSinkBase, IDisposable
                 Initialize();
             }
             SinkEntry entry = new SinkEntry();
-            int cookie = 0;
             // Advise runs before the entry joins the list, so an entry in the list always holds a
             // cookie the connection point issued.
-            connectionPoint.Advise(entry, out cookie);
-            entry.Cookie = cookie;
+            connectionPoint.Advise(entry, out entry.Cookie);
             entry.ConnectionDelegate = handler;
             entries.Add(entry);
         }

@@ -27,10 +27,8 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
     /// </summary>
     private void Advise ()
     {
-        UCOMIConnectionPoint cp = null;
         Guid eventGuid = new Guid (0x6B74E162, 0xF399, 0x11D2, 0x9E, 0x5A, 0x00, 0x10, 0x4B, 0xD1, 0x90, 0xD5);
-        m_cpcObject.FindConnectionPoint (ref eventGuid, out cp);
-        m_cpObject = (UCOMIConnectionPoint)cp;
+        m_cpcObject.FindConnectionPoint (ref eventGuid, out m_cpObject);
         m_event_sinkVector = new ArrayList ();
     }
 
@@ -43,11 +41,9 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
                 Advise ();
             }
             SinkCookieEntry event_sink_container = new SinkCookieEntry ();
-            int cookie = 0;
             // The container is passed to the connection point, and the returned cookie is kept
             // with the sink because Unadvise needs it to detach this exact registration.
-            m_cpObject.Advise (event_sink_container, out cookie);
-            event_sink_container.m_cookie = cookie;
+            m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
             event_sink_container.m_itemAddedSink = event_sink;
             m_event_sinkVector.Add (event_sink_container);
         }
@@ -88,9 +84,7 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
                 Advise ();
             }
             SinkCookieEntry event_sink_container = new SinkCookieEntry ();
-            int cookie = 0;
-            m_cpObject.Advise (event_sink_container, out cookie);
-            event_sink_container.m_cookie = cookie;
+            m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
             event_sink_container.m_itemRemovedSink = event_sink;
             m_event_sinkVector.Add (event_sink_container);
         }
@@ -123,9 +117,7 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
                 Advise ();
             }
             SinkCookieEntry event_sink_container = new SinkCookieEntry ();
-            int cookie = 0;
-            m_cpObject.Advise (event_sink_container, out cookie);
-            event_sink_container.m_cookie = cookie;
+            m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
             event_sink_container.m_itemUpdatedSink = event_sink;
             m_event_sinkVector.Add (event_sink_container);
         }
@@ -158,9 +150,7 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
                 Advise ();
             }
             SinkCookieEntry event_sink_container = new SinkCookieEntry ();
-            int cookie = 0;
-            m_cpObject.Advise (event_sink_container, out cookie);
-            event_sink_container.m_cookie = cookie;
+            m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
             event_sink_container.m_itemMovedSink = event_sink;
             m_event_sinkVector.Add (event_sink_container);
         }

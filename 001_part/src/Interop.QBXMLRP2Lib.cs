@@ -26,10 +26,8 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
     /// </summary>
     private void Advise ()
     {
-        UCOMIConnectionPoint cp = null;
         Guid eventGuid = new Guid (0xDD42EA21, 0xF8EF, 0x11D2, 0x9E, 0x62, 0x00, 0x10, 0x4B, 0xD1, 0x90, 0xD5);
-        m_cpcObject.FindConnectionPoint (ref eventGuid, out cp);
-        m_cpObject = (UCOMIConnectionPoint)cp;
+        m_cpcObject.FindConnectionPoint (ref eventGuid, out m_cpObject);
         m_event_sinkVector = new ArrayList ();
     }
 
@@ -42,11 +40,9 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
                 Advise ();
             }
             SinkCookie event_sink_container = new SinkCookie ();
-            int cookie = 0;
             // The cookie comes from the connection point and is the only handle Unadvise accepts,
             // so it is stored beside the sink it belongs to.
-            m_cpObject.Advise (event_sink_container, out cookie);
-            event_sink_container.m_cookie = cookie;
+            m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
             event_sink_container.m_itemAddedSink = event_sink;
             m_event_sinkVector.Add (event_sink_container);
         }
@@ -87,9 +83,7 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
                 Advise ();
             }
             SinkCookie event_sink_container = new SinkCookie ();
-            int cookie = 0;
-            m_cpObject.Advise (event_sink_container, out cookie);
-            event_sink_container.m_cookie = cookie;
+            m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
             event_sink_container.m_itemRemovedSink = event_sink;
             m_event_sinkVector.Add (event_sink_container);
         }
@@ -122,9 +116,7 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
                 Advise ();
             }
             SinkCookie event_sink_container = new SinkCookie ();
-            int cookie = 0;
-            m_cpObject.Advise (event_sink_container, out cookie);
-            event_sink_container.m_cookie = cookie;
+            m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
             event_sink_container.m_itemUpdatedSink = event_sink;
             m_event_sinkVector.Add (event_sink_container);
         }
@@ -157,9 +149,7 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
                 Advise ();
             }
             SinkCookie event_sink_container = new SinkCookie ();
-            int cookie = 0;
-            m_cpObject.Advise (event_sink_container, out cookie);
-            event_sink_container.m_cookie = cookie;
+            m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
             event_sink_container.m_itemMovedSink = event_sink;
             m_event_sinkVector.Add (event_sink_container);
         }

@@ -41,7 +41,7 @@ internal class RulesDataSyncer
 			for (counter = 0; counter < recordNumbers.Count; counter++)
 			{
 				int recordnumber = (int)recordNumbers[counter];
-				theTemplate = (IPaymentTemplateData)theTable.FindByID((long)recordnumber);
+				theTemplate = (IPaymentTemplateData)theTable.FindByID(recordnumber);
 				if (theTemplate != null)
 				{
 					SyncTemplate(theTable, theTemplate);
