@@ -25,7 +25,7 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
     /// reached only while m_cpObject is null, so both are rebuilt together after the last sink
     /// leaves.
     /// </summary>
-    private void Advise ()
+    private void Initialize ()
     {
         Guid eventGuid = new Guid (0x6B74E162, 0xF399, 0x11D2, 0x9E, 0x5A, 0x00, 0x10, 0x4B, 0xD1, 0x90, 0xD5);
         m_cpcObject.FindConnectionPoint (ref eventGuid, out m_cpObject);
@@ -38,7 +38,7 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
         // Unadvise and UnadviseAll calls.
         lock (this) {
             if (m_cpObject == null) {
-                Advise ();
+                Initialize ();
             }
             SinkCookieEntry event_sink_container = new SinkCookieEntry ();
             // The container is passed to the connection point, and the returned cookie is kept
@@ -81,7 +81,7 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
     {
         lock (this) {
             if (m_cpObject == null) {
-                Advise ();
+                Initialize ();
             }
             SinkCookieEntry event_sink_container = new SinkCookieEntry ();
             m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
@@ -114,7 +114,7 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
     {
         lock (this) {
             if (m_cpObject == null) {
-                Advise ();
+                Initialize ();
             }
             SinkCookieEntry event_sink_container = new SinkCookieEntry ();
             m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
@@ -147,7 +147,7 @@ internal sealed class ConnectionSinkHostB : ConnectionSinkBaseB, IDisposable
     {
         lock (this) {
             if (m_cpObject == null) {
-                Advise ();
+                Initialize ();
             }
             SinkCookieEntry event_sink_container = new SinkCookieEntry ();
             m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);

@@ -24,7 +24,7 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
     /// Finds the connection point for the event interface and starts an empty sink list; it runs
     /// only when m_cpObject is null, so the list and the connection point come and go together.
     /// </summary>
-    private void Advise ()
+    private void Initialize ()
     {
         Guid eventGuid = new Guid (0xDD42EA21, 0xF8EF, 0x11D2, 0x9E, 0x62, 0x00, 0x10, 0x4B, 0xD1, 0x90, 0xD5);
         m_cpcObject.FindConnectionPoint (ref eventGuid, out m_cpObject);
@@ -37,7 +37,7 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
         // m_cpObject change together.
         lock (this) {
             if (m_cpObject == null) {
-                Advise ();
+                Initialize ();
             }
             SinkCookie event_sink_container = new SinkCookie ();
             // The cookie comes from the connection point and is the only handle Unadvise accepts,
@@ -80,7 +80,7 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
     {
         lock (this) {
             if (m_cpObject == null) {
-                Advise ();
+                Initialize ();
             }
             SinkCookie event_sink_container = new SinkCookie ();
             m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
@@ -113,7 +113,7 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
     {
         lock (this) {
             if (m_cpObject == null) {
-                Advise ();
+                Initialize ();
             }
             SinkCookie event_sink_container = new SinkCookie ();
             m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
@@ -146,7 +146,7 @@ internal sealed class ConnectionSinkHost : ConnectionSinkBase2, IDisposable
     {
         lock (this) {
             if (m_cpObject == null) {
-                Advise ();
+                Initialize ();
             }
             SinkCookie event_sink_container = new SinkCookie ();
             m_cpObject.Advise (event_sink_container, out event_sink_container.m_cookie);
